@@ -125,6 +125,30 @@ public class LauncherTests : IDisposable
         Assert.Equal("[0.0.1] [Download Patch : 0 %] New_Version", Screen(Run("", "Launcher")));
     }
 
+    static void WaitForMarker(string folder)
+    {
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(folder + "/ran") && File.ReadAllText(folder + "/ran").Trim() == folder, 10000));
+    }
+
+    [Fact]
+    public void LauncherUpdateReplacesTheInstallAndKeepsTheVersion()
+    {
+        served["/version"] = Text("0.0.2");
+        served["/package.zip"] = Zip(("UnityDll.zip", Zip(("UnityPlayer.dll", Text("dll")))),
+            ("sharedassets0.assets.resS.zip", Zip(("sharedassets0.assets.resS", Text("assets")))),
+            ("RizzMaker-Test/RMLauncher.bat", Bat));
+        Run("StartDownload\n", "Launcher");
+        string download = RizzMaker + "/tempDownload/RizzMaker-Test";
+        WaitForMarker(At(download));
+        Assert.True(File.Exists(At(download + "/RizzMakerProgram_Data/sharedassets0.assets.resS")));
+        Run("", "Launcher", download);
+        WaitForMarker(At("app"));
+        Assert.True(File.Exists(At("app/UnityPlayer.dll")));
+        Assert.Contains("\"Version_Launcher\":\"0.0.2\",\"New_Launcher\":false", Save());
+        Assert.Equal("[0.0.2] [Current Version] Button_Games", Screen(Run("", "Launcher")));
+        Assert.False(Directory.Exists(At(RizzMaker + "/tempDownload")));
+    }
+
     [Fact]
     public void MalformedSaveStillChecksTheVersion()
     {

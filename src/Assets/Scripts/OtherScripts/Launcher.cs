@@ -71,7 +71,6 @@ public class Launcher : MonoBehaviour
                 File.Copy(s, fileName, true);
             }
 
-            _player.Version_Launcher = latestVersion;
             _player.New_Launcher = false;
             _player.SavePlayer();
 
@@ -80,7 +79,7 @@ public class Launcher : MonoBehaviour
         }
         else
         {
-            string tempDownloadPath = "C:/Users/Public/tempDownload";
+            string tempDownloadPath = "C:/Users/Public/RizzMaker/tempDownload";
             if (Directory.Exists(tempDownloadPath))
             {
                 Directory.Delete(tempDownloadPath, true);
@@ -131,6 +130,7 @@ public class Launcher : MonoBehaviour
         // Applica la nuova versione
         _player.Initial_Path = Path.GetFullPath(Path.Combine(Application.dataPath, ".."));
         _player.New_Launcher = true;
+        _player.Version_Launcher = latestVersion;
         _player.SavePlayer();
         Process.Start(extractPath1 + "/RMLauncher.bat");
         Application.Quit();
