@@ -149,6 +149,50 @@ public class LauncherTests : IDisposable
         Assert.False(Directory.Exists(At(RizzMaker + "/tempDownload")));
     }
 
+    static byte[] VersionZip(string version)
+    {
+        return Zip(("RizzMaker-main/LauncherVersion.txt", Text("RizzMaker\n" + version + "\n")));
+    }
+
+    [Fact]
+    public void RMLauncherStartChecksTheVersionAndClearsAnUnusedDownload()
+    {
+        string data = At("app/RMLauncher_Data");
+        served["/version"] = VersionZip("0.0.1");
+        Assert.Equal("[0.0.1] [Current Version] Button_Games", Screen(Run("", "RMLauncher")));
+        Assert.False(File.Exists(data + "/LauncherVersion.zip"));
+        Assert.False(File.Exists(data + "/RizzMaker-main/LauncherVersion.txt"));
+        Directory.CreateDirectory(data + "/temp/RizzMaker-Test");
+        File.WriteAllText(data + "/temp/RizzMaker-Test.zip", "old");
+        served["/version"] = VersionZip("0.0.2");
+        Assert.Equal("[0.0.1] [Current Version] New_Version", Screen(Run("", "RMLauncher")));
+        Assert.False(Directory.Exists(data + "/temp/RizzMaker-Test"));
+        Assert.False(File.Exists(data + "/temp/RizzMaker-Test.zip"));
+        Assert.Equal("[0.0.1] [Current Version] New_Version", Screen(Run("", "RMLauncher")));
+    }
+
+    [Fact]
+    public void RMLauncherUpdateUnpacksThePackageTwice()
+    {
+        byte[] assets = Zip(("sharedassets0.assets.resS", Text("assets")));
+        served["/version"] = VersionZip("0.0.2");
+        served["/package.zip"] = Zip(("RizzMaker-Test/RMLauncher.bat", Bat),
+            ("RizzMaker-Test/UnityDll.zip", Zip(("UnityPlayer.dll", Text("dll")))),
+            ("RizzMaker-Test/RMLauncher_Data/sharedassets0.assets.resS.zip", assets),
+            ("RizzMaker-Test/RizzMakerProgram_Data/sharedassets0.assets.resS.zip", assets),
+            ("RizzMaker-Test/RMLauncher_Data/RMLauncher/RizzMaker-Test/", new byte[0]));
+        Run("DownloadNewVersion\n", "RMLauncher");
+        string download = "app/RMLauncher_Data/temp/RizzMaker-Test";
+        Assert.True(File.Exists(At(download + "/UnityPlayer.dll")));
+        Assert.True(File.Exists(At(download + "/RMLauncher_Data/sharedassets0.assets.resS")));
+        Assert.Contains("\"Version_Launcher\":\"0.0.2\",\"New_Launcher\":true", Save());
+        Run("", "RMLauncher", download);
+        string again = At(download + "/RMLauncher_Data/RMLauncher/RizzMaker-Test");
+        Assert.True(File.Exists(again + "/UnityPlayer.dll"));
+        Assert.True(File.Exists(again + "/RizzMakerProgram_Data/sharedassets0.assets.resS"));
+        Assert.Contains("\"New_Launcher\":false", Save());
+    }
+
     [Fact]
     public void MalformedSaveStillChecksTheVersion()
     {
@@ -162,5 +206,6 @@ public class LauncherTests : IDisposable
     public void LinkButtonsOpenTheirOwnAddress()
     {
         Assert.Contains("OpenURL https://example.com/Social_2", Run("Discord\n", "Launcher"));
+        Assert.Contains("OpenURL https://example.com/Social_3", Run("Youtube\n", "RMLauncher"));
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 
 public class Player : MonoBehaviour
 {
-    Launcher _launcher;
     public GameObject Target;
     public string Version_Launcher;
     public bool New_Launcher;
@@ -11,7 +10,6 @@ public class Player : MonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        _launcher = Target.GetComponent<Launcher>();
         string _path = "C:/Users/Public/RizzMaker";
         if (!Directory.Exists(_path))
         {
@@ -19,12 +17,12 @@ public class Player : MonoBehaviour
             Version_Launcher = "0.0.1";
             New_Launcher = false;
             SavePlayer();
-            _launcher.AfterStart();
+            Target.SendMessage("AfterStart");
         }
         else
         {
             LoadPlayer();
-            _launcher.AfterStart();
+            Target.SendMessage("AfterStart");
         }
     }
     public void SavePlayer()

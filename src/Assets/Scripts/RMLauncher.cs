@@ -50,7 +50,7 @@ public class RMLauncher : MonoBehaviour
         }
         else
         {
-            if (File.Exists(Application.dataPath + "/temp")) // se è stata scaricata prima una versione ma non stata utilizzata la cancella in automatico
+            if (Directory.Exists(Application.dataPath + "/temp/RizzMaker-Test")) // se è stata scaricata prima una versione ma non stata utilizzata la cancella in automatico
             {
                 File.Delete(Application.dataPath + "/temp/RizzMaker-Test.zip");
                 Directory.Delete(Application.dataPath + "/temp/RizzMaker-Test", true);
