@@ -2,12 +2,13 @@
 // dotnet run --project example -- <Launcher|RMLauncher> <app folder> <version url> <download url>
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
-Application.dataPath = System.IO.Path.GetFullPath(args[1]) + "/RMLauncher_Data";
-System.IO.Directory.CreateDirectory(Application.dataPath);
+Application.dataPath = Path.GetFullPath(args[1]) + "/RMLauncher_Data";
+Directory.CreateDirectory(Application.dataPath);
 
 GameObject scene = new GameObject();
 MonoBehaviour launcher = args[0] == "RMLauncher" ? scene.AddComponent<RMLauncher>() : scene.AddComponent<Launcher>();

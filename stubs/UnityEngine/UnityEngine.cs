@@ -309,7 +309,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                HttpResponseMessage response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url));
+                using HttpResponseMessage response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url));
                 downloadHandler?.Receive(await response.Content.ReadAsByteArrayAsync());
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
             }
