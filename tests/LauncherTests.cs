@@ -72,10 +72,10 @@ public class LauncherTests : IDisposable
         using Process example = Process.Start(info);
         example.StandardInput.Write(input);
         example.StandardInput.Close();
+        var output = example.StandardOutput.ReadToEndAsync();
         var error = example.StandardError.ReadToEndAsync();
-        string output = example.StandardOutput.ReadToEnd();
         Assert.True(example.WaitForExit(30000));
-        return (output + error.Result).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        return (output.Result + error.Result).Split('\n', StringSplitOptions.RemoveEmptyEntries);
     }
 
     static string Screen(string[] lines)
