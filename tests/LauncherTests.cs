@@ -123,6 +123,8 @@ public class LauncherTests : IDisposable
         Assert.Equal("[0.0.1] [Current Version] Button_Games", Screen(first));
         served["/version"] = Text("0.0.2\n");
         Assert.Equal("[0.0.1] [Download Patch : 0 %] New_Version", Screen(Run("", "Launcher")));
+        served.Remove("/version");
+        Assert.Equal("[0.0.1] [Current Version]", Screen(Run("", "Launcher")));
     }
 
     static void WaitForMarker(string folder)
@@ -134,6 +136,7 @@ public class LauncherTests : IDisposable
     public void LauncherUpdateReplacesTheInstallAndKeepsTheVersion()
     {
         served["/version"] = Text("0.0.2");
+        Assert.Equal("[0.0.1] [Download Patch : 0 %] New_Version", Screen(Run("StartDownload\n", "Launcher")));
         served["/package.zip"] = Zip(("UnityDll.zip", Zip(("UnityPlayer.dll", Text("dll")))),
             ("sharedassets0.assets.resS.zip", Zip(("sharedassets0.assets.resS", Text("assets")))),
             ("RizzMaker-Test/RMLauncher.bat", Bat));
@@ -144,6 +147,7 @@ public class LauncherTests : IDisposable
         Run("", "Launcher", download);
         WaitForMarker(At("app"));
         Assert.True(File.Exists(At("app/UnityPlayer.dll")));
+        Assert.True(File.Exists(At("app/RizzMakerProgram_Data/sharedassets0.assets.resS")));
         Assert.Contains("\"Version_Launcher\":\"0.0.2\",\"New_Launcher\":false", Save());
         Assert.Equal("[0.0.2] [Current Version] Button_Games", Screen(Run("", "Launcher")));
         Assert.False(Directory.Exists(At(RizzMaker + "/tempDownload")));
@@ -176,11 +180,12 @@ public class LauncherTests : IDisposable
     {
         byte[] assets = Zip(("sharedassets0.assets.resS", Text("assets")));
         served["/version"] = VersionZip("0.0.2");
+        Assert.Equal("[0.0.1] [Current Version] New_Version", Screen(Run("DownloadNewVersion\n", "RMLauncher")));
         served["/package.zip"] = Zip(("RizzMaker-Test/RMLauncher.bat", Bat),
             ("RizzMaker-Test/UnityDll.zip", Zip(("UnityPlayer.dll", Text("dll")))),
             ("RizzMaker-Test/RMLauncher_Data/sharedassets0.assets.resS.zip", assets),
             ("RizzMaker-Test/RizzMakerProgram_Data/sharedassets0.assets.resS.zip", assets),
-            ("RizzMaker-Test/RMLauncher_Data/RMLauncher/RizzMaker-Test/", new byte[0]));
+            ("RizzMaker-Test/RMLauncher_Data/RMLauncher/", new byte[0]));
         Run("DownloadNewVersion\n", "RMLauncher");
         string download = "app/RMLauncher_Data/temp/RizzMaker-Test";
         Assert.True(File.Exists(At(download + "/UnityPlayer.dll")));

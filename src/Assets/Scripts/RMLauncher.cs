@@ -45,7 +45,8 @@ public class RMLauncher : MonoBehaviour
         Launcher_Version.text = _player.Version_Launcher;
         if (_player.New_Launcher)
         {
-            Directory.Delete(Application.dataPath + "/RMLauncher/RizzMaker-Test", true); // se il file al suo interno è il Launcher del RizzMaker-Test allora la cancella
+            if (Directory.Exists(Application.dataPath + "/RMLauncher/RizzMaker-Test"))
+                Directory.Delete(Application.dataPath + "/RMLauncher/RizzMaker-Test", true); // se il file al suo interno è il Launcher del RizzMaker-Test allora la cancella
             StartCoroutine(DownloadVersion());
         }
         else
@@ -152,6 +153,11 @@ public class RMLauncher : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
             Application.Quit();
 
+        }
+        else
+        {
+            Start_Loading = false;
+            Loading.gameObject.SetActive(false);
         }
 
     }

@@ -64,10 +64,12 @@ public class Launcher : MonoBehaviour
             Directory.Delete(_player.Initial_Path, true);
             Directory.CreateDirectory(_player.Initial_Path + "/RMLauncher");
 
-            string[] files = Directory.GetFiles(Path.GetFullPath(Path.Combine(Application.dataPath, "..")));
+            string source = Path.GetFullPath(Path.Combine(Application.dataPath, ".."));
+            string[] files = Directory.GetFiles(source, "*", SearchOption.AllDirectories);
             foreach (string s in files)
             {
-                string fileName = Path.Combine(_player.Initial_Path, Path.GetFileName(s));
+                string fileName = Path.Combine(_player.Initial_Path, Path.GetRelativePath(source, s));
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                 File.Copy(s, fileName, true);
             }
 
@@ -92,6 +94,8 @@ public class Launcher : MonoBehaviour
     {
         UnityWebRequest versionRequest = UnityWebRequest.Get(versionUrl);
         yield return versionRequest.SendWebRequest();
+        if (versionRequest.result != UnityWebRequest.Result.Success)
+            yield break;
 
         latestVersion = versionRequest.downloadHandler.text.Trim();
         if (latestVersion != _player.Version_Launcher)
@@ -120,6 +124,11 @@ public class Launcher : MonoBehaviour
         string fullPath = Path.Combine(localPath, "RizzMaker-Test.zip");
         _NewVersion.downloadHandler = new DownloadHandlerFile(fullPath);
         yield return _NewVersion.SendWebRequest();
+        if (_NewVersion.result != UnityWebRequest.Result.Success)
+        {
+            Loading.gameObject.SetActive(false);
+            yield break;
+        }
         ZipFile.ExtractToDirectory(fullPath, localPath);
         string extractPath1 = localPath + "/RizzMaker-Test";
         string extractPath2 = localPath + "/RizzMaker-Test/RizzMakerProgram_Data";
