@@ -18,7 +18,7 @@ public class RMLauncher : MonoBehaviour
     [Header("Launcher")]
     public string Download_Launch_Version;
     public Text Launcher_Version;
-    private string inp_ln;
+    private string latestVersion;
     public string Download_new_Launcher;
     public Slider Patcher;
     UnityWebRequest New_Download;
@@ -87,21 +87,21 @@ public class RMLauncher : MonoBehaviour
     void ReadTextFile(string _path)
     { // legge il file txt
 
-        StreamReader inp_stm = new StreamReader(_path);
+        StreamReader reader = new StreamReader(_path);
 
-        while (!inp_stm.EndOfStream)
+        while (!reader.EndOfStream)
         {
-            inp_ln = inp_stm.ReadLine();
+            latestVersion = reader.ReadLine();
 
         }
-        inp_stm.Close();
-        if (_player.Version_Launcher != inp_ln)
+        reader.Close();
+        if (_player.Version_Launcher != latestVersion)
         {
             New_Versione_Mex.SetActive(true);
         }
         else
         {
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = latestVersion;
             Launcher_Version.text = _player.Version_Launcher;
             Button_Games.SetActive(true);
         }
@@ -140,7 +140,7 @@ public class RMLauncher : MonoBehaviour
             ZipFile.ExtractToDirectory(Application.dataPath + "/temp/RizzMaker-Test/RMLauncher_Data/sharedassets0.assets.resS.zip", Application.dataPath + "/temp/RizzMaker-Test/RMLauncher_Data"); // sharedassets0.assets.resS contiene dei dati estratti da altri file quando la build
 
             _player.New_Launcher = true;
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = latestVersion;
             _player.SavePlayer();
             ProcessStartInfo info = new ProcessStartInfo()
             {

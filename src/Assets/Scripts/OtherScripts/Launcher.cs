@@ -25,7 +25,6 @@ public class Launcher : MonoBehaviour
     public Transform Loading;
     bool Start_Loading;
     public Text Launcher_Version;
-    private string inp_ln;
     public GameObject Button_Games;
 
     private void Start()
