@@ -73,11 +73,11 @@ public class RMLauncher : MonoBehaviour
 
     IEnumerator DownloadLauncherVersion()
     {
-        UnityWebRequest url = new UnityWebRequest(Download_Launch_Version, "GET");
-        url.downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip");
-        yield return url.SendWebRequest();
+        UnityWebRequest versionRequest = new UnityWebRequest(Download_Launch_Version, "GET");
+        versionRequest.downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip");
+        yield return versionRequest.SendWebRequest();
 
-        if (url.result == UnityWebRequest.Result.Success)
+        if (versionRequest.result == UnityWebRequest.Result.Success)
         { // scarica il txt che contiene la versione dell'app
             ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath);
             string _path = Application.dataPath + "/RizzMaker-main/LauncherVersion.txt";
@@ -128,10 +128,10 @@ public class RMLauncher : MonoBehaviour
         {
             Directory.CreateDirectory(Application.dataPath + "/temp"); // crea una directory temporanea temp che conterrà i file scaricati
         }
-        UnityWebRequest url = new UnityWebRequest(Download_new_Launcher, "GET");
-        url.downloadHandler = new DownloadHandlerFile(Application.dataPath + "/temp/RizzMaker-Test.zip");
-        New_Download = url;
-        yield return url.SendWebRequest();
+        UnityWebRequest _NewVersion = new UnityWebRequest(Download_new_Launcher, "GET");
+        _NewVersion.downloadHandler = new DownloadHandlerFile(Application.dataPath + "/temp/RizzMaker-Test.zip");
+        New_Download = _NewVersion;
+        yield return _NewVersion.SendWebRequest();
 
         if (New_Download.result == UnityWebRequest.Result.Success)
         {
