@@ -129,18 +129,18 @@ public class Launcher : MonoBehaviour
             yield break;
         }
         ZipFile.ExtractToDirectory(fullPath, localPath);
-        string extractPath1 = localPath + "/RizzMaker-Test";
-        string extractPath2 = localPath + "/RizzMaker-Test/RizzMakerProgram_Data";
+        string newLauncherPath = localPath + "/RizzMaker-Test";
+        string newDataPath = localPath + "/RizzMaker-Test/RizzMakerProgram_Data";
 
-        ZipFile.ExtractToDirectory(Path.Combine(localPath, "UnityDll.zip"), extractPath1);
-        ZipFile.ExtractToDirectory(Path.Combine(localPath, "sharedassets0.assets.resS.zip"), extractPath2);
+        ZipFile.ExtractToDirectory(Path.Combine(localPath, "UnityDll.zip"), newLauncherPath);
+        ZipFile.ExtractToDirectory(Path.Combine(localPath, "sharedassets0.assets.resS.zip"), newDataPath);
         yield return new WaitForSeconds(0.01f);
         // Applica la nuova versione
         _player.Initial_Path = Path.GetFullPath(Path.Combine(Application.dataPath, ".."));
         _player.New_Launcher = true;
         _player.Version_Launcher = latestVersion;
         _player.SavePlayer();
-        Process.Start(extractPath1 + "/RMLauncher.bat");
+        Process.Start(newLauncherPath + "/RMLauncher.bat");
         Application.Quit();
     }
 
