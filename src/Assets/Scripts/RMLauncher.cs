@@ -80,8 +80,7 @@ public class RMLauncher : MonoBehaviour
         if (versionRequest.result == UnityWebRequest.Result.Success)
         { // scarica il txt che contiene la versione dell'app
             ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath);
-            string _path = Application.dataPath + "/RizzMaker-main/LauncherVersion.txt";
-            ReadTextFile(_path);
+            ReadTextFile(Application.dataPath + "/RizzMaker-main/LauncherVersion.txt");
         }
     }
     void ReadTextFile(string _path)

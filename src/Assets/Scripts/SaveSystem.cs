@@ -7,9 +7,7 @@ public static class SaveSystem
     {
         string path = "C:/Users/Public/RizzMaker/player.rzz";
 
-        PlayerData data = new PlayerData(player);
-
-        File.WriteAllText(path, JsonUtility.ToJson(data));
+        File.WriteAllText(path, JsonUtility.ToJson(new PlayerData(player)));
     }
 
     public static PlayerData LoadPlayer()
@@ -20,8 +18,7 @@ public static class SaveSystem
             string json = File.ReadAllText(path);
             try
             {
-                PlayerData data = JsonUtility.FromJson<PlayerData>(json);
-                return data;
+                return JsonUtility.FromJson<PlayerData>(json);
             }
             catch (System.ArgumentException)
             {
